@@ -86,6 +86,7 @@ namespace Ixdalin.Intrusion.Backend
                     _logger.LogError("Export failed: {0}", exc.Message);
                 }
 
+                // Waits for the next cycle; quit ends the wait without an exception.
                 await Task.WhenAny(Task.Delay(_syncDelay, stop.Token));
             }
         }

@@ -26,7 +26,7 @@ namespace Ixdalin.Intrusion.Rps.Integration.Tests
             var synchronizer = backend.Get<IRpsSynchronizer>();
             var repository = backend.Get<IIntrusionRepository>();
             await synchronizer.ImportAsync(default);
-            var pending = await backend.Get<IRpsApiClient>().Users.SetUsersToDefaultAsync(Backend.PanelD.ToString(), new DefaultUserModel());
+            await backend.Get<IRpsApiClient>().Users.SetUsersToDefaultAsync(Backend.PanelD.ToString(), new DefaultUserModel());
             var panels = new[] { Backend.PanelA, Backend.PanelC, Backend.PanelD }.Select(x => repository.GetAsync(x).Result).ToList();
             var before = panels.Select(x => backend.UsersInRps(x.Id)).ToList();
 
@@ -41,7 +41,8 @@ namespace Ixdalin.Intrusion.Rps.Integration.Tests
             Assert.Equal(before, panels.Select(x => backend.UsersInRps(x.Id)));
             Assert.All(panels, x => Assert.DoesNotContain(x.Users, y => y.Name == "Changed"));
             Assert.Empty(repository.UnitOfWork.CollectDomainEvents());
-            Assert.Equal(new[] { pending.ReturnObject.TaskID, null }, backend.Rps.Tasks.Select(x => x.PanelId == Backend.PanelC.ToString() ? null : x.TaskID));
+            // D kept its pending task alone, C failed its update offline without a fallback, A sent nothing.
+            Assert.Equal(new[] { (Backend.PanelD, "PENDING"), (Backend.PanelC, "PANEL_OFF_LINE") }, backend.Rps.Tasks.Select(x => (Guid.Parse(x.PanelId), x.Status.StatusCode)));
         }
 
         [Fact]
