@@ -17,7 +17,7 @@ namespace Ixdalin.Intrusion.Backend
     /// </summary>
     public class BackendConsole
     {
-        private const string Usage = "Commands: user <panel id> <index> <name> <passcode> | delete <panel id> <index> | unreferenced <panel id> | list | quit";
+        private const string _usage = "Commands: user <panel id> <index> <name> <passcode> | delete <panel id> <index> | unreferenced <panel id> | list | quit";
 
         private readonly ILogger<BackendConsole> _logger;
         private readonly IIntrusionRepository _repository;
@@ -126,7 +126,7 @@ namespace Ixdalin.Intrusion.Backend
                     Console.WriteLine("Queued for the next cycle.");
                     break;
                 default:
-                    Console.WriteLine(Usage);
+                    Console.WriteLine(_usage);
                     break;
             }
         }
@@ -163,6 +163,12 @@ namespace Ixdalin.Intrusion.Backend
                 }
 
                 var index = words.Length > 2 ? int.Parse(words[2]) : 0;
+                if (words.Length > 2 && (index < 1 || index > _capabilities.GetPanelCapabilities(panel.PanelType).MaxUsers))
+                {
+                    Console.WriteLine($"Panel: {panel.Id} - user {index} out of range, nothing changed.");
+                    continue;
+                }
+
                 var user = panel.Users.Find(x => x.Id == index);
                 switch (words[0])
                 {

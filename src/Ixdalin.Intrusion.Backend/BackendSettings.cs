@@ -11,13 +11,19 @@ namespace Ixdalin.Intrusion.Backend
     /// </summary>
     public class BackendSettings
     {
-        /// <summary>The RPS API endpoint.</summary>
+        /// <summary>
+        ///     The RPS API endpoint.
+        /// </summary>
         public RpsApiEndpoint RpsApiEndpoint { get; set; } = new RpsApiEndpoint();
 
-        /// <summary>The synchronization options.</summary>
+        /// <summary>
+        ///     The synchronization options.
+        /// </summary>
         public RpsApiOptions RpsApiOptions { get; set; } = new RpsApiOptions();
 
-        /// <summary>The ids of the panels enabled for the export of users.</summary>
+        /// <summary>
+        ///     The ids of the panels enabled for the export of users.
+        /// </summary>
         public List<Guid> EnabledPanels { get; set; } = new List<Guid>();
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace Ixdalin.Intrusion.Rps.Client
     /// </summary>
     public class RpsApiClient : IRpsApiClient
     {
-        private static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions(JsonSerializerDefaults.Web);
+        private static readonly JsonSerializerOptions _jsonOptions = new JsonSerializerOptions(JsonSerializerDefaults.Web);
 
         private readonly HttpClient _httpClient;
         private readonly string _authorityUrl;
@@ -104,7 +104,7 @@ namespace Ixdalin.Intrusion.Rps.Client
             request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
             if (body != null)
             {
-                request.Content = JsonContent.Create(body, body.GetType(), options: JsonOptions);
+                request.Content = JsonContent.Create(body, body.GetType(), options: _jsonOptions);
             }
 
             using var response = await _httpClient.SendAsync(request, cancellationToken);
@@ -114,7 +114,7 @@ namespace Ixdalin.Intrusion.Rps.Client
             }
 
             await EnsureSuccessAsync(response, cancellationToken);
-            return await response.Content.ReadFromJsonAsync<RpsApiResponse<T>>(JsonOptions, cancellationToken);
+            return await response.Content.ReadFromJsonAsync<RpsApiResponse<T>>(_jsonOptions, cancellationToken);
         }
 
         private async Task<string> GetTokenAsync(CancellationToken cancellationToken)

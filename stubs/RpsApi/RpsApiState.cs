@@ -24,13 +24,19 @@ namespace Ixdalin.Intrusion.Rps.StandIn
             Panels = panels ?? throw new ArgumentNullException(nameof(panels));
         }
 
-        /// <summary>The panels.</summary>
+        /// <summary>
+        ///     The panels.
+        /// </summary>
         public List<RpsApiPanel> Panels { get; }
 
-        /// <summary>The scheduled tasks, oldest first.</summary>
+        /// <summary>
+        ///     The scheduled tasks, oldest first.
+        /// </summary>
         public List<RpsApiTask> Tasks { get; } = new List<RpsApiTask>();
 
-        /// <summary>Lets one request at a time use the state.</summary>
+        /// <summary>
+        ///     Lets one request at a time use the state.
+        /// </summary>
         public SemaphoreSlim Gate { get; } = new SemaphoreSlim(1);
 
         /// <summary>
@@ -98,34 +104,54 @@ namespace Ixdalin.Intrusion.Rps.StandIn
     /// </summary>
     public class RpsApiPanel : PanelDTO
     {
-        /// <summary>The card type.</summary>
+        /// <summary>
+        ///     The card type.
+        /// </summary>
         public string CardType { get; set; }
 
-        /// <summary>True if the panel does not answer: its tasks fail with PANEL_OFF_LINE.</summary>
+        /// <summary>
+        ///     True if the panel does not answer: its tasks fail with PANEL_OFF_LINE.
+        /// </summary>
         public bool Offline { get; set; }
 
-        /// <summary>How many seconds the panel's tasks stay PENDING.</summary>
+        /// <summary>
+        ///     How many seconds the panel's tasks stay PENDING.
+        /// </summary>
         public int TaskSeconds { get; set; }
 
-        /// <summary>The areas.</summary>
+        /// <summary>
+        ///     The areas.
+        /// </summary>
         public List<AreaModel> Areas { get; set; } = new List<AreaModel>();
 
-        /// <summary>The point profiles.</summary>
+        /// <summary>
+        ///     The point profiles.
+        /// </summary>
         public List<PointProfileModel> PointProfiles { get; set; } = new List<PointProfileModel>();
 
-        /// <summary>The points.</summary>
+        /// <summary>
+        ///     The points.
+        /// </summary>
         public List<PointModel> Points { get; set; } = new List<PointModel>();
 
-        /// <summary>The authority levels.</summary>
+        /// <summary>
+        ///     The authority levels.
+        /// </summary>
         public List<AuthorityLevelModel> AuthorityLevels { get; set; } = new List<AuthorityLevelModel>();
 
-        /// <summary>The user groups.</summary>
+        /// <summary>
+        ///     The user groups.
+        /// </summary>
         public List<UserGroupModel> UserGroups { get; set; } = new List<UserGroupModel>();
 
-        /// <summary>The languages.</summary>
+        /// <summary>
+        ///     The languages.
+        /// </summary>
         public LanguageSettingModel Languages { get; set; } = new LanguageSettingModel();
 
-        /// <summary>The users, the installer at index 0.</summary>
+        /// <summary>
+        ///     The users, the installer at index 0.
+        /// </summary>
         public List<PanelUserModel> Users { get; set; } = new List<PanelUserModel>();
     }
 
@@ -134,16 +160,24 @@ namespace Ixdalin.Intrusion.Rps.StandIn
     /// </summary>
     public class RpsApiTask : ScheduledTaskModel
     {
-        /// <summary>The task id.</summary>
+        /// <summary>
+        ///     The task id.
+        /// </summary>
         public string TaskID { get; set; }
 
-        /// <summary>The panel id.</summary>
+        /// <summary>
+        ///     The panel id.
+        /// </summary>
         public string PanelId { get; set; }
 
-        /// <summary>When the task runs.</summary>
+        /// <summary>
+        ///     When the task runs.
+        /// </summary>
         public DateTime Due { get; set; }
 
-        /// <summary>Changes the state; answers null on success, else the status code of the failure.</summary>
+        /// <summary>
+        ///     Changes the state; answers null on success, else the status code of the failure.
+        /// </summary>
         public Func<string> Run { get; set; }
     }
 }

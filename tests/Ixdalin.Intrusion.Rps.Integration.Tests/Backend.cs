@@ -60,14 +60,18 @@ namespace Ixdalin.Intrusion.Rps.Integration.Tests
             return Container.Resolve<T>();
         }
 
-        /// <summary>Imports the panels and gives one of them from the repository.</summary>
+        /// <summary>
+        ///     Imports the panels and gives one of them from the repository.
+        /// </summary>
         public async Task<IntrusionPanel> ImportAsync(Guid panelId)
         {
             await Get<IRpsSynchronizer>().ImportAsync(default);
             return await Get<IIntrusionRepository>().GetAsync(panelId);
         }
 
-        /// <summary>The users that the stand-in holds for a panel, by index.</summary>
+        /// <summary>
+        ///     The users that the stand-in holds for a panel, by index.
+        /// </summary>
         public List<(int Index, string Passcode)> UsersInRps(Guid panelId)
         {
             var panel = Rps.Panels.Single(x => Guid.Parse(x.Guid) == panelId);

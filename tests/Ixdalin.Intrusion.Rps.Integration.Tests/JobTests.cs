@@ -78,6 +78,8 @@ namespace Ixdalin.Intrusion.Rps.Integration.Tests
             panel.AddOrUpdateUser(new IntrusionUser(3, "Carl", "3333"));
             panel.AddOrUpdateUser(new IntrusionUser(1, "Anna", "1212"));
             panel.DeleteUser(2);
+            panel.AddOrUpdateUser(new IntrusionUser(4, "Dora", "4444"));
+            panel.DeleteUser(4);
             await backend.Get<IRpsSynchronizer>().ExportAsync(default);
 
             Assert.Equal(new[] { (0, "9999"), (1, "1212"), (3, "3333") }, backend.UsersInRps(Backend.PanelA));

@@ -22,19 +22,29 @@ namespace Ixdalin.Intrusion.Domain.Common
             MaxOutputGroups = maxOutputGroups;
         }
 
-        /// <summary>The panel type.</summary>
+        /// <summary>
+        ///     The panel type.
+        /// </summary>
         public string PanelType { get; }
 
-        /// <summary>The max. number of users.</summary>
+        /// <summary>
+        ///     The max. number of users.
+        /// </summary>
         public int MaxUsers { get; }
 
-        /// <summary>The max. number of partitions (areas).</summary>
+        /// <summary>
+        ///     The max. number of partitions (areas).
+        /// </summary>
         public int MaxPartitions { get; }
 
-        /// <summary>The max. number of remote keypads with RFID reader.</summary>
+        /// <summary>
+        ///     The max. number of remote keypads with RFID reader.
+        /// </summary>
         public int MaxRemoteKeypads { get; }
 
-        /// <summary>The max. number of output groups.</summary>
+        /// <summary>
+        ///     The max. number of output groups.
+        /// </summary>
         public int MaxOutputGroups { get; }
     }
 }

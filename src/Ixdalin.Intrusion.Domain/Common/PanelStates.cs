@@ -5,13 +5,19 @@ namespace Ixdalin.Intrusion.Domain.Common
     /// </summary>
     public enum PanelStates
     {
-        /// <summary>The panel has changes not yet written to it.</summary>
+        /// <summary>
+        ///     The panel has changes not yet written to it.
+        /// </summary>
         Outdated,
 
-        /// <summary>The panel holds all changes.</summary>
+        /// <summary>
+        ///     The panel holds all changes.
+        /// </summary>
         Insync,
 
-        /// <summary>The panel is gone.</summary>
+        /// <summary>
+        ///     The panel is gone.
+        /// </summary>
         Deleted
     }
 }

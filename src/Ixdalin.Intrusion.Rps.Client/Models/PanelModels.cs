@@ -5,16 +5,24 @@ namespace Ixdalin.Intrusion.Rps.Client.Models
     /// </summary>
     public class PanelDTO
     {
-        /// <summary>The panel id.</summary>
+        /// <summary>
+        ///     The panel id.
+        /// </summary>
         public string Guid { get; set; }
 
-        /// <summary>The panel name.</summary>
+        /// <summary>
+        ///     The panel name.
+        /// </summary>
         public string Name { get; set; }
 
-        /// <summary>The panel type, e.g. B5512.</summary>
+        /// <summary>
+        ///     The panel type, e.g. B5512.
+        /// </summary>
         public string PanelType { get; set; }
 
-        /// <summary>Whether the panel supports remote users.</summary>
+        /// <summary>
+        ///     Whether the panel supports remote users.
+        /// </summary>
         public bool? IsRemoteUserSupported { get; set; }
     }
 
@@ -23,7 +31,9 @@ namespace Ixdalin.Intrusion.Rps.Client.Models
     /// </summary>
     public class CardTypeModel
     {
-        /// <summary>The card type.</summary>
+        /// <summary>
+        ///     The card type.
+        /// </summary>
         public string CardType { get; set; }
     }
 
@@ -32,13 +42,19 @@ namespace Ixdalin.Intrusion.Rps.Client.Models
     /// </summary>
     public class AreaModel
     {
-        /// <summary>The area number.</summary>
+        /// <summary>
+        ///     The area number.
+        /// </summary>
         public int? AreaNum { get; set; }
 
-        /// <summary>The area name.</summary>
+        /// <summary>
+        ///     The area name.
+        /// </summary>
         public string AreaNameText { get; set; }
 
-        /// <summary>Whether the area is on.</summary>
+        /// <summary>
+        ///     Whether the area is on.
+        /// </summary>
         public bool? AreaOn { get; set; }
     }
 
@@ -47,13 +63,19 @@ namespace Ixdalin.Intrusion.Rps.Client.Models
     /// </summary>
     public class PointProfileModel
     {
-        /// <summary>The profile index.</summary>
+        /// <summary>
+        ///     The profile index.
+        /// </summary>
         public int? ProfileIndex { get; set; }
 
-        /// <summary>The point type.</summary>
+        /// <summary>
+        ///     The point type.
+        /// </summary>
         public string PointType { get; set; }
 
-        /// <summary>Whether points of this profile may be bypassed.</summary>
+        /// <summary>
+        ///     Whether points of this profile may be bypassed.
+        /// </summary>
         public bool? Bypassable { get; set; }
     }
 
@@ -62,16 +84,24 @@ namespace Ixdalin.Intrusion.Rps.Client.Models
     /// </summary>
     public class PointModel
     {
-        /// <summary>The point number.</summary>
+        /// <summary>
+        ///     The point number.
+        /// </summary>
         public int? PointNumber { get; set; }
 
-        /// <summary>The point name.</summary>
+        /// <summary>
+        ///     The point name.
+        /// </summary>
         public string PointText { get; set; }
 
-        /// <summary>The index of the point's profile, 0 for an unused point.</summary>
+        /// <summary>
+        ///     The index of the point's profile, 0 for an unused point.
+        /// </summary>
         public int? ProfileIndex { get; set; }
 
-        /// <summary>The number of the point's area.</summary>
+        /// <summary>
+        ///     The number of the point's area.
+        /// </summary>
         public int? AreaNumber { get; set; }
     }
 
@@ -80,10 +110,14 @@ namespace Ixdalin.Intrusion.Rps.Client.Models
     /// </summary>
     public class AuthorityLevelModel
     {
-        /// <summary>The level number.</summary>
+        /// <summary>
+        ///     The level number.
+        /// </summary>
         public int? LevelNum { get; set; }
 
-        /// <summary>The level name.</summary>
+        /// <summary>
+        ///     The level name.
+        /// </summary>
         public string LevelName { get; set; }
     }
 
@@ -92,10 +126,14 @@ namespace Ixdalin.Intrusion.Rps.Client.Models
     /// </summary>
     public class UserGroupModel
     {
-        /// <summary>The group number.</summary>
+        /// <summary>
+        ///     The group number.
+        /// </summary>
         public int? UserGroupNum { get; set; }
 
-        /// <summary>The group name.</summary>
+        /// <summary>
+        ///     The group name.
+        /// </summary>
         public string UserGroupName { get; set; }
     }
 
@@ -104,10 +142,14 @@ namespace Ixdalin.Intrusion.Rps.Client.Models
     /// </summary>
     public class LanguageSettingModel
     {
-        /// <summary>The first language.</summary>
+        /// <summary>
+        ///     The first language.
+        /// </summary>
         public string FirstLanguage { get; set; }
 
-        /// <summary>The second language.</summary>
+        /// <summary>
+        ///     The second language.
+        /// </summary>
         public string SecondLanguage { get; set; }
     }
 }

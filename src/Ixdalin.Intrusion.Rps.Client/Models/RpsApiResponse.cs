@@ -6,13 +6,19 @@ namespace Ixdalin.Intrusion.Rps.Client.Models
     /// <typeparam name="T">The type of the returned object.</typeparam>
     public class RpsApiResponse<T>
     {
-        /// <summary>"SUCCESS" or an error code.</summary>
+        /// <summary>
+        ///     "SUCCESS" or an error code.
+        /// </summary>
         public string ReturnCode { get; set; }
 
-        /// <summary>The message that goes with the return code.</summary>
+        /// <summary>
+        ///     The message that goes with the return code.
+        /// </summary>
         public string ReturnMessage { get; set; }
 
-        /// <summary>The returned object.</summary>
+        /// <summary>
+        ///     The returned object.
+        /// </summary>
         public T ReturnObject { get; set; }
     }
 }

@@ -5,7 +5,9 @@ namespace Ixdalin.Intrusion.Rps.Client.Models
     /// </summary>
     public class TaskModel
     {
-        /// <summary>The id of the scheduled task.</summary>
+        /// <summary>
+        ///     The id of the scheduled task.
+        /// </summary>
         public string TaskID { get; set; }
     }
 
@@ -14,10 +16,14 @@ namespace Ixdalin.Intrusion.Rps.Client.Models
     /// </summary>
     public class ScheduledTaskModel
     {
-        /// <summary>PENDING, SUCCEED, FAILED or CANCELLED.</summary>
+        /// <summary>
+        ///     PENDING, SUCCEED, FAILED or CANCELLED.
+        /// </summary>
         public string Action { get; set; }
 
-        /// <summary>The status of the task.</summary>
+        /// <summary>
+        ///     The status of the task.
+        /// </summary>
         public TaskStatusModel Status { get; set; }
     }
 
@@ -26,7 +32,9 @@ namespace Ixdalin.Intrusion.Rps.Client.Models
     /// </summary>
     public class TaskStatusModel
     {
-        /// <summary>The status code, e.g. PANEL_OFF_LINE for a failed task.</summary>
+        /// <summary>
+        ///     The status code, e.g. PANEL_OFF_LINE for a failed task.
+        /// </summary>
         public string StatusCode { get; set; }
     }
 }

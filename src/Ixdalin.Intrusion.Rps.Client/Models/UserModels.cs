@@ -7,10 +7,14 @@ namespace Ixdalin.Intrusion.Rps.Client.Models
     /// </summary>
     public class PanelUserModel
     {
-        /// <summary>The user index, 0 for the installer.</summary>
+        /// <summary>
+        ///     The user index, 0 for the installer.
+        /// </summary>
         public int? Index { get; set; }
 
-        /// <summary>The user.</summary>
+        /// <summary>
+        ///     The user.
+        /// </summary>
         public RPSApiUser User { get; set; }
     }
 
@@ -19,28 +23,44 @@ namespace Ixdalin.Intrusion.Rps.Client.Models
     /// </summary>
     public class RPSApiUser : RPSApiUserBasic
     {
-        /// <summary>The user name.</summary>
+        /// <summary>
+        ///     The user name.
+        /// </summary>
         public string UserName { get; set; }
 
-        /// <summary>The user's language.</summary>
+        /// <summary>
+        ///     The user's language.
+        /// </summary>
         public int? Language { get; set; }
 
-        /// <summary>The authority level for each area, from area 1 on.</summary>
+        /// <summary>
+        ///     The authority level for each area, from area 1 on.
+        /// </summary>
         public IList<int?> AreaLevels { get; set; }
 
-        /// <summary>The site code of the user's card.</summary>
+        /// <summary>
+        ///     The site code of the user's card.
+        /// </summary>
         public int? SiteCode { get; set; }
 
-        /// <summary>The access code of the user's card.</summary>
+        /// <summary>
+        ///     The access code of the user's card.
+        /// </summary>
         public int? AccessCode { get; set; }
 
-        /// <summary>The key fob, "0" for none.</summary>
+        /// <summary>
+        ///     The key fob, "0" for none.
+        /// </summary>
         public string KeyFob { get; set; }
 
-        /// <summary>"Enabled" or "Disabled".</summary>
+        /// <summary>
+        ///     "Enabled" or "Disabled".
+        /// </summary>
         public string RemoteAccess { get; set; }
 
-        /// <summary>The user group.</summary>
+        /// <summary>
+        ///     The user group.
+        /// </summary>
         public int? UserGroup { get; set; }
     }
 
@@ -49,10 +69,14 @@ namespace Ixdalin.Intrusion.Rps.Client.Models
     /// </summary>
     public class PanelUserBasicModel
     {
-        /// <summary>The user index.</summary>
+        /// <summary>
+        ///     The user index.
+        /// </summary>
         public int? Index { get; set; }
 
-        /// <summary>The user.</summary>
+        /// <summary>
+        ///     The user.
+        /// </summary>
         public RPSApiUserBasic User { get; set; }
     }
 
@@ -61,7 +85,9 @@ namespace Ixdalin.Intrusion.Rps.Client.Models
     /// </summary>
     public class RPSApiUserBasic
     {
-        /// <summary>The user passcode.</summary>
+        /// <summary>
+        ///     The user passcode.
+        /// </summary>
         public string Passcode { get; set; }
     }
 
@@ -70,10 +96,14 @@ namespace Ixdalin.Intrusion.Rps.Client.Models
     /// </summary>
     public class UpdateUserModel
     {
-        /// <summary>The users.</summary>
+        /// <summary>
+        ///     The users.
+        /// </summary>
         public IList<PanelUserModel> PanelUserList { get; set; }
 
-        /// <summary>The task priority, e.g. NORMAL.</summary>
+        /// <summary>
+        ///     The task priority, e.g. NORMAL.
+        /// </summary>
         public string Priority { get; set; }
     }
 
@@ -82,10 +112,14 @@ namespace Ixdalin.Intrusion.Rps.Client.Models
     /// </summary>
     public class DeleteUserModel
     {
-        /// <summary>The users.</summary>
+        /// <summary>
+        ///     The users.
+        /// </summary>
         public IList<PanelUserBasicModel> PanelUserList { get; set; }
 
-        /// <summary>The task priority, e.g. NORMAL.</summary>
+        /// <summary>
+        ///     The task priority, e.g. NORMAL.
+        /// </summary>
         public string Priority { get; set; }
     }
 
@@ -94,10 +128,14 @@ namespace Ixdalin.Intrusion.Rps.Client.Models
     /// </summary>
     public class DefaultUserModel
     {
-        /// <summary>The reset, e.g. DeleteAllKeepInstaller.</summary>
+        /// <summary>
+        ///     The reset, e.g. DeleteAllKeepInstaller.
+        /// </summary>
         public string ResetDefault { get; set; }
 
-        /// <summary>The task priority, e.g. NORMAL.</summary>
+        /// <summary>
+        ///     The task priority, e.g. NORMAL.
+        /// </summary>
         public string Priority { get; set; }
     }
 }

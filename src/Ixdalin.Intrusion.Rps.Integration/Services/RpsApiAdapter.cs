@@ -135,7 +135,7 @@ namespace Ixdalin.Intrusion.Rps.Integration.Services
                     throw new Exception($"Failed to retrieve tasks!{tasks.ReturnMessage}");
                 }
 
-                _logger.LogInformation("Panel: {0} - Called GetAllTaskStatus() took: {1}ms [{1} records]", panelId, sw.ElapsedMilliseconds, tasks.ReturnObject.Count);
+                _logger.LogInformation("Panel: {0} - Called GetAllTaskStatus() took: {1}ms [{2} records]", panelId, sw.ElapsedMilliseconds, tasks.ReturnObject.Count);
 
                 return tasks.ReturnObject.Where(x => x != null).Count(x => x.Action == "PENDING");
             }

@@ -50,46 +50,74 @@ namespace Ixdalin.Intrusion.Domain.AggregatesModel.IntrusionPanelsAggregate
             ReservedPasscodes = reservedPasscodes?.ToList() ?? new List<string>();
         }
 
-        /// <summary>The panel id.</summary>
+        /// <summary>
+        ///     The panel id.
+        /// </summary>
         public Guid Id { get; }
 
-        /// <summary>The panel name.</summary>
+        /// <summary>
+        ///     The panel name.
+        /// </summary>
         public string Name { get; }
 
-        /// <summary>The panel type, e.g. B5512.</summary>
+        /// <summary>
+        ///     The panel type, e.g. B5512.
+        /// </summary>
         public string PanelType { get; }
 
-        /// <summary>The device type.</summary>
+        /// <summary>
+        ///     The device type.
+        /// </summary>
         public string DeviceType { get; }
 
-        /// <summary>Whether the panel supports remote users.</summary>
+        /// <summary>
+        ///     Whether the panel supports remote users.
+        /// </summary>
         public bool RemoteUserSupported { get; }
 
-        /// <summary>The card type.</summary>
+        /// <summary>
+        ///     The card type.
+        /// </summary>
         public string CardType { get; }
 
-        /// <summary>The areas.</summary>
+        /// <summary>
+        ///     The areas.
+        /// </summary>
         public IReadOnlyList<IntrusionArea> Areas { get; }
 
-        /// <summary>The points.</summary>
+        /// <summary>
+        ///     The points.
+        /// </summary>
         public IReadOnlyList<IntrusionPoint> Points { get; }
 
-        /// <summary>The users. Editing this list directly records no domain event.</summary>
+        /// <summary>
+        ///     The users. Editing this list directly records no domain event.
+        /// </summary>
         public List<IntrusionUser> Users { get; }
 
-        /// <summary>The authority levels.</summary>
+        /// <summary>
+        ///     The authority levels.
+        /// </summary>
         public IReadOnlyList<IntrusionAuthorityLevel> AuthorityLevels { get; }
 
-        /// <summary>The user groups.</summary>
+        /// <summary>
+        ///     The user groups.
+        /// </summary>
         public IReadOnlyList<IntrusionUserGroup> UserGroups { get; }
 
-        /// <summary>The languages.</summary>
+        /// <summary>
+        ///     The languages.
+        /// </summary>
         public IReadOnlyList<IntrusionLanguage> Languages { get; }
 
-        /// <summary>The passcodes no user may take (the installer's).</summary>
+        /// <summary>
+        ///     The passcodes no user may take (the installer's).
+        /// </summary>
         public IReadOnlyList<string> ReservedPasscodes { get; }
 
-        /// <summary>The changes recorded since the last save.</summary>
+        /// <summary>
+        ///     The changes recorded since the last save.
+        /// </summary>
         [JsonIgnore]
         public IReadOnlyList<DomainEvent> DomainEvents => _domainEvents;
 
@@ -119,7 +147,7 @@ namespace Ixdalin.Intrusion.Domain.AggregatesModel.IntrusionPanelsAggregate
         }
 
         /// <summary>
-        ///     Deletes the user with the given id and records the change.
+        ///     Deletes the user with the given id and records the change, in place of the user's recorded additions and updates.
         /// </summary>
         /// <param name="userId">The user id.</param>
         /// <returns>False if the panel has no such user.</returns>
@@ -132,6 +160,7 @@ namespace Ixdalin.Intrusion.Domain.AggregatesModel.IntrusionPanelsAggregate
             }
 
             Users.Remove(user);
+            _domainEvents.RemoveAll(x => x is PanelUserChangedDomainEvent changed && !(changed is PanelUserDeletedDomainEvent) && changed.PanelUser.Id == userId);
             _domainEvents.Add(new PanelUserDeletedDomainEvent(Id, user));
             return true;
         }

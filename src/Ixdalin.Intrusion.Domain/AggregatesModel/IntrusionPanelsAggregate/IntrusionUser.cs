@@ -12,13 +12,19 @@ namespace Ixdalin.Intrusion.Domain.AggregatesModel.IntrusionPanelsAggregate
         /// </summary>
         public enum LanguageCode
         {
-            /// <summary>The panel's default language.</summary>
+            /// <summary>
+            ///     The panel's default language.
+            /// </summary>
             Default = 0,
 
-            /// <summary>The panel's first language.</summary>
+            /// <summary>
+            ///     The panel's first language.
+            /// </summary>
             FirstLanguage = 1,
 
-            /// <summary>The panel's second language.</summary>
+            /// <summary>
+            ///     The panel's second language.
+            /// </summary>
             SecondLanguage = 2
         }
 
