@@ -49,7 +49,7 @@ namespace Ixdalin.Intrusion.Rps.Integration.Tests
             var settings = new BackendSettings
             {
                 RpsApiEndpoint = new RpsApiEndpoint(rps.Urls.Single(), "admin", "secret"),
-                RpsApiOptions = new RpsApiOptions { PanelSyncDelay = 1, TaskCheckDelay = 0, TaskMaxWaitTime = 10 },
+                RpsApiOptions = new RpsApiOptions { PanelSyncDelay = 1, TaskCheckDelay = 0, TaskMaxWaitTime = 3 },
                 EnabledPanels = new[] { PanelA, PanelB, PanelC, PanelD }.Except(disabledPanels).ToList()
             };
             return new Backend(rps, Program.BuildContainer(settings, NullLoggerFactory.Instance));

@@ -58,14 +58,19 @@ namespace Ixdalin.Intrusion.Rps.Integration.Tests
         }
 
         [Fact]
-        public async Task TaskTrackerFailsOnAFailedTaskAndStopsWaitingOnBadRequest()
+        public async Task TaskTrackerFailsOnAFailedOrUnfinishedTaskAndStopsWaitingOnBadRequest()
         {
             await using var backend = await Backend.StartAsync();
             var tracker = backend.Get<IRpsTaskTracker>();
-            var task = await backend.Get<IRpsApiClient>().Users.SetUsersToDefaultAsync(Backend.PanelC.ToString(), new DefaultUserModel());
+            var users = backend.Get<IRpsApiClient>().Users;
+            var task = await users.SetUsersToDefaultAsync(Backend.PanelC.ToString(), new DefaultUserModel());
 
             var failure = await Assert.ThrowsAsync<RpsApiTaskException>(() => tracker.WaitAsync(Backend.PanelC, task.ReturnObject.TaskID, default));
             Assert.Equal("PANEL_OFF_LINE", failure.TaskStatus);
+
+            // D's task stays pending beyond TaskMaxWaitTime.
+            task = await users.SetUsersToDefaultAsync(Backend.PanelD.ToString(), new DefaultUserModel());
+            await Assert.ThrowsAsync<TimeoutException>(() => tracker.WaitAsync(Backend.PanelD, task.ReturnObject.TaskID, default));
 
             var wait = tracker.WaitAsync(Backend.PanelC, "unknown-task", default);
             Assert.Same(wait, await Task.WhenAny(wait, Task.Delay(5000)));

@@ -424,9 +424,9 @@ namespace Ixdalin.Intrusion.Rps.Integration.Services
             }
 
             _logger.LogInformation("Panel: {0} - GetCardTypeAsync() took: {1}ms [{2} records]", panelId, sw.ElapsedMilliseconds, response.ReturnObject != null ? 1 : 0);
-            _logger.LogDebug("Panel: {0} - CardType: Name={1}", panelId, response.ReturnObject.CardType);
+            _logger.LogDebug("Panel: {0} - CardType: Name={1}", panelId, response.ReturnObject?.CardType);
 
-            return response.ReturnObject.CardType;
+            return response.ReturnObject?.CardType;
         }
 
         private async Task<IEnumerable<IntrusionAuthorityLevel>> InternalGetActivityLevelsAsync(Guid panelId, CancellationToken cancellationToken = default)

@@ -74,7 +74,7 @@ namespace Ixdalin.Intrusion.Rps.Integration.Services
                         if (result.ReturnObject == null)
                         {
                             _logger.LogDebug("Panel: {0} - Task: {1}, Peek: {2} - Received null response", panelId, taskId, tryCount);
-                            break;
+                            return;
                         }
 
                         _logger.LogDebug("Panel: {0} - Task: {1}, Peek: {2} Action: {3}, Status: {4}", panelId, taskId, tryCount,
@@ -97,7 +97,7 @@ namespace Ixdalin.Intrusion.Rps.Integration.Services
                                 continue;
                         }
 
-                        break; // Exit loop
+                        return; // Exit loop
                     }
 
                     _logger.LogDebug("Panel: {0} - Task: {1}, Peek: {2}, ReturnCode: {3}", panelId, taskId, tryCount, result.ReturnCode);
@@ -113,12 +113,14 @@ namespace Ixdalin.Intrusion.Rps.Integration.Services
                     if (requestEx.Response.StatusCode == HttpStatusCode.BadRequest)
                     {
                         _logger.LogDebug("Panel: {0} - Task: {1}, Peek: {2} Action: {3}", panelId, taskId, tryCount, "SUCCEED (BadRequest)");
-                        break; // Task finished
+                        return; // Task finished
                     }
 
                     throw;
                 }
             }
+
+            throw new TimeoutException("Task with id: " + taskId + " not finished within " + _maxRetryTime.TotalSeconds + "s.");
         }
     }
 }
