@@ -300,8 +300,8 @@ namespace Ixdalin.Intrusion.Rps.Integration.Services
                 return null;
             }
 
-            var poma = string.IsNullOrEmpty(rpsUser.UserName) ? $"User {userId}" : rpsUser.UserName;
-            var user = new IntrusionUser(userId, poma, rpsUser.Passcode)
+            var userName = string.IsNullOrEmpty(rpsUser.UserName) ? $"User {userId}" : rpsUser.UserName;
+            var user = new IntrusionUser(userId, userName, rpsUser.Passcode)
             {
                 Language = (IntrusionUser.LanguageCode)(rpsUser.Language ?? 0),
                 RemoteAccess = rpsUser.RemoteAccess == "Enabled",
@@ -429,24 +429,24 @@ namespace Ixdalin.Intrusion.Rps.Integration.Services
             return response.ReturnObject?.CardType;
         }
 
-        private async Task<IEnumerable<IntrusionAuthorityLevel>> InternalGetActivityLevelsAsync(Guid panelId, CancellationToken cancellationToken = default)
+        private async Task<IEnumerable<IntrusionAuthorityLevel>> InternalGetAuthorityLevelsAsync(Guid panelId, CancellationToken cancellationToken = default)
         {
             _logger.LogDebug(
                 "Panel: {0} - Calling GetAuthorityLevelsInfoAsync() ...", panelId);
             var sw = Stopwatch.StartNew();
 
-            var activityLevels = await _client.AuthorityLevel.GetAuthorityLevelsInfoAsync(panelId.ToString(), cancellationToken);
+            var authorityLevels = await _client.AuthorityLevel.GetAuthorityLevelsInfoAsync(panelId.ToString(), cancellationToken);
             sw.Stop();
 
-            if (activityLevels.ReturnCode != "SUCCESS")
+            if (authorityLevels.ReturnCode != "SUCCESS")
             {
-                throw new Exception($"Failed to load authority levels! {activityLevels.ReturnMessage}");
+                throw new Exception($"Failed to load authority levels! {authorityLevels.ReturnMessage}");
             }
 
-            _logger.LogInformation("Panel: {0} - GetAuthorityLevelsInfoAsync() took: {1}ms [{2} records]", panelId, sw.ElapsedMilliseconds, activityLevels.ReturnObject.Count);
+            _logger.LogInformation("Panel: {0} - GetAuthorityLevelsInfoAsync() took: {1}ms [{2} records]", panelId, sw.ElapsedMilliseconds, authorityLevels.ReturnObject.Count);
 
-            var intrusionUsers = new Dictionary<int, IntrusionAuthorityLevel>();
-            foreach (var rpsAuthLvl in activityLevels.ReturnObject)
+            var intrusionAuthorityLevels = new Dictionary<int, IntrusionAuthorityLevel>();
+            foreach (var rpsAuthLvl in authorityLevels.ReturnObject)
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 // Filter Level 0 (management) and 15 (installer).
@@ -457,18 +457,18 @@ namespace Ixdalin.Intrusion.Rps.Integration.Services
                         Id = rpsAuthLvl.LevelNum.Value,
                         Name = rpsAuthLvl.LevelName ?? "Level " + rpsAuthLvl.LevelNum.Value
                     };
-                    if (intrusionUsers.ContainsKey(lvl.Id))
+                    if (intrusionAuthorityLevels.ContainsKey(lvl.Id))
                     {
                         _logger.LogWarning("Panel: {0} - Skipping duplicate authority level: {1}", panelId, lvl.Id);
                     }
                     else
                     {
-                        intrusionUsers.Add(lvl.Id, lvl);
+                        intrusionAuthorityLevels.Add(lvl.Id, lvl);
                     }
                 }
             }
 
-            return intrusionUsers.Values.ToList();
+            return intrusionAuthorityLevels.Values.ToList();
         }
 
         private async Task<IEnumerable<IntrusionUserGroup>> InternalGetUserGroupsAsync(Guid panelId, CancellationToken cancellationToken = default)
@@ -486,7 +486,7 @@ namespace Ixdalin.Intrusion.Rps.Integration.Services
 
             _logger.LogInformation("Panel: {0} - GetUserGroupsAsync() took: {1}ms [{2} records]", panelId, sw.ElapsedMilliseconds, userGroups.ReturnObject.Count);
 
-            var intrusionUsers = new Dictionary<int, IntrusionUserGroup>();
+            var intrusionUserGroups = new Dictionary<int, IntrusionUserGroup>();
             foreach (var rpsUserGrp in userGroups.ReturnObject)
             {
                 cancellationToken.ThrowIfCancellationRequested();
@@ -495,31 +495,31 @@ namespace Ixdalin.Intrusion.Rps.Integration.Services
                     Id = rpsUserGrp.UserGroupNum.Value,
                     Name = rpsUserGrp.UserGroupName ?? "User Group " + rpsUserGrp.UserGroupNum.Value
                 };
-                if (intrusionUsers.ContainsKey(userGroup.Id))
+                if (intrusionUserGroups.ContainsKey(userGroup.Id))
                 {
                     _logger.LogWarning("Panel: {0} - Skipping duplicate user group: {1}", panelId, userGroup.Id);
                 }
                 else
                 {
-                    intrusionUsers.Add(userGroup.Id, userGroup);
+                    intrusionUserGroups.Add(userGroup.Id, userGroup);
                 }
             }
 
-            return intrusionUsers.Values.ToList();
+            return intrusionUserGroups.Values.ToList();
         }
 
-        private async Task<IEnumerable<string>> InternalGetPanelReserverPasscodes(Guid panelId, CancellationToken cancellationToken = default)
+        private async Task<IEnumerable<string>> InternalGetPanelReservedPasscodesAsync(Guid panelId, CancellationToken cancellationToken = default)
         {
-            var reservedPasscode = new HashSet<string>();
+            var reservedPasscodes = new HashSet<string>();
 
             var installerUser = await InternalGetPanelUserAsync(panelId, 0, cancellationToken);
 
             if (installerUser != null && !string.IsNullOrEmpty(installerUser.Passcode))
             {
-                reservedPasscode.Add(installerUser.Passcode);
+                reservedPasscodes.Add(installerUser.Passcode);
             }
 
-            return reservedPasscode;
+            return reservedPasscodes;
         }
 
         private async Task<IntrusionUser> InternalGetPanelUserAsync(Guid panelId, int userId, CancellationToken cancellationToken = default)
@@ -617,11 +617,11 @@ namespace Ixdalin.Intrusion.Rps.Integration.Services
                 var cardType = await InternalGetCardTypeAsync(panelId, cancellationToken);
                 var listAreas = areas;
                 var listPoints = points;
-                var activityLevels = await InternalGetActivityLevelsAsync(panelId, cancellationToken);
+                var authorityLevels = await InternalGetAuthorityLevelsAsync(panelId, cancellationToken);
                 var userGroups = await InternalGetUserGroupsAsync(panelId, cancellationToken);
                 var languages = await InternalGetLanguagesAsync(panelId, cancellationToken);
-                var reservedPasscodes = await InternalGetPanelReserverPasscodes(panelId, cancellationToken);
-                return new IntrusionPanel(id, name, panelType, deviceType, remoteUserSupported, cardType, listAreas, listPoints, users: null, activityLevels, userGroups, languages, reservedPasscodes);
+                var reservedPasscodes = await InternalGetPanelReservedPasscodesAsync(panelId, cancellationToken);
+                return new IntrusionPanel(id, name, panelType, deviceType, remoteUserSupported, cardType, listAreas, listPoints, users: null, authorityLevels, userGroups, languages, reservedPasscodes);
             }
             catch (Exception exc)
             {
