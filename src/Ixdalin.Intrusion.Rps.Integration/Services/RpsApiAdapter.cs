@@ -606,7 +606,6 @@ namespace Ixdalin.Intrusion.Rps.Integration.Services
                     throw new ArgumentNullException(nameof(rpsPanel.Guid));
                 }
                 var panelId = Guid.Parse(rpsPanel.Guid);
-                var id = panelId;
                 var name = rpsPanel.Name;
                 var panelType = rpsPanel.PanelType;
                 var deviceType = $"IPanel_{rpsPanel.PanelType}";
@@ -615,13 +614,11 @@ namespace Ixdalin.Intrusion.Rps.Integration.Services
                 var areas = await InternalGetAllAreasAsync(panelId, cancellationToken);
                 var points = await InternalGetAllPointsAsync(panelId, cancellationToken);
                 var cardType = await InternalGetCardTypeAsync(panelId, cancellationToken);
-                var listAreas = areas;
-                var listPoints = points;
                 var authorityLevels = await InternalGetAuthorityLevelsAsync(panelId, cancellationToken);
                 var userGroups = await InternalGetUserGroupsAsync(panelId, cancellationToken);
                 var languages = await InternalGetLanguagesAsync(panelId, cancellationToken);
                 var reservedPasscodes = await InternalGetPanelReservedPasscodesAsync(panelId, cancellationToken);
-                return new IntrusionPanel(id, name, panelType, deviceType, remoteUserSupported, cardType, listAreas, listPoints, users: null, authorityLevels, userGroups, languages, reservedPasscodes);
+                return new IntrusionPanel(panelId, name, panelType, deviceType, remoteUserSupported, cardType, areas, points, users: null, authorityLevels, userGroups, languages, reservedPasscodes);
             }
             catch (Exception exc)
             {
