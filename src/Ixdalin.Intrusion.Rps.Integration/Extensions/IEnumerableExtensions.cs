@@ -37,17 +37,17 @@ namespace Ixdalin.Intrusion.Rps.Integration.Extensions
 
             var list = values.ToList();
 
-            var p = 0;
-            var l = list.Count;
-            var k = 0;
+            var offset = 0;
+            var count = list.Count;
+            var size = 0;
 
-            while (p < l)
+            while (offset < count)
             {
-                k = p + batchSize > l ? l - p : batchSize;
+                size = offset + batchSize > count ? count - offset : batchSize;
 
-                result.Add(list.GetRange(p, k));
+                result.Add(list.GetRange(offset, size));
 
-                p += k;
+                offset += size;
             }
 
             return result;
