@@ -187,7 +187,7 @@ namespace Ixdalin.Intrusion.Rps.Integration.Services
             }
 
             return TaskExecutor.ExecuteAsync(users.Batch(_bulkSize), (IEnumerable<IntrusionUser> batch) => InternalUpdateUsersAsync(panelId, batch, cancellationToken),
-                1, cancellationToken);
+                _maxUsersSyncThreads, cancellationToken);
         }
 
         /// <inheritdoc cref="IRpsApiAdapter.DeleteUsersAsync(Guid, IEnumerable{IntrusionUser}, bool, CancellationToken)"/>
@@ -199,7 +199,7 @@ namespace Ixdalin.Intrusion.Rps.Integration.Services
             }
 
             return TaskExecutor.ExecuteAsync(users.Batch(_bulkSize), (IEnumerable<IntrusionUser> batch) => InternalDeleteUsersAsync(panelId, batch, updateRpsDbOnly, cancellationToken),
-                1, cancellationToken);
+                _maxUsersSyncThreads, cancellationToken);
         }
 
         /// <inheritdoc cref="IRpsApiAdapter.DeleteAllUsersAsync(Guid, CancellationToken)"/>
